@@ -38,10 +38,9 @@ namespace Matrox.CustomControls
             _CancelEdit = false;
             Dock = ListViewEditControlDockStyle.Fill;
             Display = ListViewEditControlDisplayMode.PopUp;
-            // This check runs after the base constructor has already stored the strings. An array
-            // with fewer than two strings gets through here, but the subclasses and Redraw index
-            // SubItems[1].
-            if (Items.Length > 2)
+            // This check runs after the base constructor has already stored the strings. Any count
+            // other than two is refused, because the subclasses and Redraw index SubItems[1].
+            if (Items.Length != 2)
             {
                 throw new ArgumentOutOfRangeException("Items", "Only two column ListView Items are supported");
             }
@@ -133,8 +132,8 @@ namespace Matrox.CustomControls
         }
 
         /// <summary>
-        /// Moves the control over the value cell. Cell bounds are relative to the list, so the
-        /// list's Left and Top are added to put the control in the parent's coordinates. Any
+        /// Moves the control over the value cell. Cell bounds are relative to the list, and so are
+        /// the control's, since the control is a child of the list. Any
         /// exception, such as an item not yet in a list, is swallowed, so nothing is repositioned.
         /// </summary>
         public void Redraw()
@@ -154,17 +153,17 @@ namespace Matrox.CustomControls
 
                     int newWidth = subItem.Bounds.Width;
                     // The width is trimmed so the control never goes past the list's right edge.
-                    // For example, with the list at Left 10 and Width 200, a cell at Left 150 and
-                    // Width 100 gives nLeft2 152; 152+10+100=262 is over by 62, so the width
-                    // becomes 100-62-2=36.
-                    if (nLeft2 + parentListView.Left + newWidth > parentListView.Width)
+                    // For example, with the list's Width 200, a cell at Left 150 and Width 100
+                    // gives nLeft2 152; 152+100=252 is over by 52, so the width becomes
+                    // 100-52-2=46.
+                    if (nLeft2 + newWidth > parentListView.Width)
                     {
                         // resize column width
-                        newWidth -= (nLeft2 + parentListView.Left + newWidth) - parentListView.Width;
+                        newWidth -= (nLeft2 + newWidth) - parentListView.Width;
                         newWidth -= 2;
                     }
 
-                    Control.SetBounds(nLeft2 + parentListView.Left, subItem.Bounds.Top + parentListView.Top, newWidth, subItem.Bounds.Height);
+                    Control.SetBounds(nLeft2, subItem.Bounds.Top, newWidth, subItem.Bounds.Height);
                 }
                 else if (Dock == ListViewEditControlDockStyle.Fixed)
                 {
@@ -172,7 +171,7 @@ namespace Matrox.CustomControls
 
                     // Fixed keeps the control's own size and only moves it to the cell's top-left
                     // corner.
-                    Control.SetBounds(nLeft2 + parentListView.Left, subItem.Bounds.Top + parentListView.Top, Control.Width, Control.Height);
+                    Control.SetBounds(nLeft2, subItem.Bounds.Top, Control.Width, Control.Height);
                 }
             }
             catch (Exception)
@@ -360,6 +359,8 @@ namespace Matrox.CustomControls
         {
             string iSelectedItemString = (sender as ComboBox).SelectedItem as string;
             SubItems[1].Text = iSelectedItemString;
+            SelectedItem = iSelectedItemString;
+            SelectedIndex = (sender as ComboBox).SelectedIndex;
         }
 
         public void AddItem(string Item)
@@ -388,7 +389,7 @@ namespace Matrox.CustomControls
             MouseClick += new MouseEventHandler(ListViewEdit_MouseClick);
             KeyDown += new KeyEventHandler(ListViewEdit_KeyDown);
             ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(ListViewEdit_ItemSelectionChanged);
-            ColumnWidthChanging += new ColumnWidthChangingEventHandler(ListViewEdit_ColumnWidthChanging);
+            ColumnWidthChanged += new ColumnWidthChangedEventHandler(ListViewEdit_ColumnWidthChanged);
             ClientSizeChanged += new EventHandler(ListViewEdit_ClientSizeChanged);
 
             Editing = false;
@@ -420,8 +421,8 @@ namespace Matrox.CustomControls
             if (Item is ListViewEditableItem)
             {
                 iEditItem = Item as ListViewEditableItem;
-                // The edit control becomes a child of the list view, which is why Redraw offsets
-                // it by the list's own Left and Top.
+                // The edit control becomes a child of the list view, which is why Redraw places
+                // it in the list's own coordinates, as the cell bounds are.
                 Controls.Add(iEditItem.Control);
                 iEditItem.LeaveEditMode +=new EventHandler<ListViewEditEvent>(ListViewEditableItem_LeaveEditMode);
             }
@@ -487,7 +488,7 @@ namespace Matrox.CustomControls
 
         void ListViewEdit_ClientSizeChanged(object sender, EventArgs e) { RedrawEditControls(); }
         
-        void ListViewEdit_ColumnWidthChanging(object sender, ColumnWidthChangingEventArgs e) { RedrawEditControls(); }
+        void ListViewEdit_ColumnWidthChanged(object sender, ColumnWidthChangedEventArgs e) { RedrawEditControls(); }
 
         void ListViewEdit_KeyDown(object sender, KeyEventArgs e)
         {
@@ -535,12 +536,9 @@ namespace Matrox.CustomControls
         {
             ListViewItem iItem = GetItemAt(e.X, e.Y);
 
-            // The edit state is reset, and Editing is set before the hit test, so a click on empty
-            // space still leaves Editing true.
+            // The edit state is reset; Editing is set only once an editor is shown below.
             _EditedItem = null;
             _EditedSubitem = null;
-
-            Editing = true;
 
             if (iItem == null) { return; }
             ListViewItem.ListViewSubItem iSubitem = iItem.GetSubItemAt(e.X, e.Y);
@@ -569,6 +567,7 @@ namespace Matrox.CustomControls
             if (iItem is ListViewEditableItem)
             {
                 (iItem as ListViewEditableItem).Show();
+                Editing = true;
             }
         }
     }
