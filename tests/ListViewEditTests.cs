@@ -127,26 +127,23 @@ namespace CustomControls.Tests
             using (Host iHost = new Host(iItem))
             {
                 iHost.List.LeaveEditMode += (s, e) => e.CancelEdit = e.Text.Length == 0;
-                Rectangle iCell = iItem.SubItems[1].Bounds;
+                Action<string, Keys> iEdit = (iText, iKey) =>
+                {
+                    iHost.DoubleClick(iItem.SubItems[1].Bounds);
+                    iItem.Control.Text = iText;
+                    Host.Key(iItem.Control, iKey);
+                    iHost.Leave();
+                };
 
-                iHost.DoubleClick(iCell);
-                iItem.Control.Text = "";
-                Host.Key(iItem.Control, Keys.Enter);
-                iHost.Leave();
-                Assert.Equal("1.5", iItem.SubItems[1].Text);
-                Assert.Equal("1.5", iItem.Control.Text);
-
-                iHost.DoubleClick(iCell);
-                iItem.Control.Text = "9";
-                Host.Key(iItem.Control, Keys.Escape);
-                iHost.Leave();
-                Assert.Equal("1.5", iItem.SubItems[1].Text);
-                Assert.Equal("1.5", iItem.Control.Text);
+                foreach (Action iRolledBack in new Action[] { () => iEdit("", Keys.Enter), () => iEdit("9", Keys.Escape) })
+                {
+                    iRolledBack();
+                    Assert.Equal("1.5", iItem.SubItems[1].Text);
+                    Assert.Equal("1.5", iItem.Control.Text);
+                }
 
                 // One Escape drops one edit only.
-                iHost.DoubleClick(iCell);
-                iItem.Control.Text = "9";
-                iHost.Leave();
+                iEdit("9", Keys.Enter);
                 Assert.Equal("9", iItem.SubItems[1].Text);
             }
         }
@@ -199,7 +196,6 @@ namespace CustomControls.Tests
         public void ButtonItemIsShownAtItsCellAndRaisesClick()
         {
             ListViewButtonItem iItem = new ListViewButtonItem(new[] { "Reset", "" }, "Go");
-            iItem.Dock = ListViewEditControlDockStyle.Fixed;
             using (Host iHost = new Host(iItem))
             {
                 Rectangle iCell = iItem.SubItems[1].Bounds;
@@ -257,7 +253,6 @@ namespace CustomControls.Tests
         public void EditorsFollowColumnWidthSizeAndScroll()
         {
             ListViewButtonItem iItem = new ListViewButtonItem(new[] { "Reset", "" }, "Go");
-            iItem.Dock = ListViewEditControlDockStyle.Fixed;
             using (Host iHost = new Host(iItem))
             {
                 iHost.List.Columns[0].Width = 210;
