@@ -43,7 +43,7 @@ namespace CustomControls.Tests
             {
                 iForm.Controls.Add(iTree);
                 iForm.Show();
-                Application.DoEvents();
+                Host.Pump();
                 Assert.True(iCreated);
                 Assert.Equal("Child", iTree.Nodes[0].Nodes[0].Text);
             }
@@ -55,8 +55,9 @@ namespace CustomControls.Tests
             using (ToolStrip iPlain = new ToolStrip())
             using (ToolStripEx iStrip = new ToolStripEx { ClickThrough = true })
             {
-                Assert.Equal(Answer(iPlain), Answer(iStrip));
-                Assert.NotEqual((IntPtr)2, Answer(iStrip));
+                IntPtr iAnswer = Answer(iStrip);
+                Assert.Equal(Answer(iPlain), iAnswer);
+                Assert.NotEqual((IntPtr)2, iAnswer);
             }
         }
 
