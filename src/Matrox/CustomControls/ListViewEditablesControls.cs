@@ -106,11 +106,7 @@ namespace Matrox.CustomControls
         {
             Control iEditControl = sender as Control;
 
-            ListViewEditableItem iItem = null;
-            if (iEditControl.Tag != null && iEditControl.Tag is ListViewEditableItem)
-            {
-                iItem = iEditControl.Tag as ListViewEditableItem;
-            }
+            ListViewEditableItem iItem = iEditControl.Tag as ListViewEditableItem;
 
             switch ((Keys)e.KeyChar)
             {
