@@ -145,29 +145,29 @@ namespace Matrox.CustomControls
 
                 if (Dock == ListViewEditControlDockStyle.Fill)
                 {
-                    int nLeft2 = subItem.Bounds.Left + 2;
+                    int iLeft = subItem.Bounds.Left + 2;
 
                     int newWidth = subItem.Bounds.Width;
                     // The width is trimmed so the control never goes past the list's right edge.
                     // For example, with the list's Width 200, a cell at Left 150 and Width 100
-                    // gives nLeft2 152; 152+100=252 is over by 52, so the width becomes
+                    // gives iLeft 152; 152+100=252 is over by 52, so the width becomes
                     // 100-52-2=46.
-                    if (nLeft2 + newWidth > parentListView.Width)
+                    if (iLeft + newWidth > parentListView.Width)
                     {
                         // resize column width
-                        newWidth -= (nLeft2 + newWidth) - parentListView.Width;
+                        newWidth -= (iLeft + newWidth) - parentListView.Width;
                         newWidth -= 2;
                     }
 
-                    Control.SetBounds(nLeft2, subItem.Bounds.Top, newWidth, subItem.Bounds.Height);
+                    Control.SetBounds(iLeft, subItem.Bounds.Top, newWidth, subItem.Bounds.Height);
                 }
                 else if (Dock == ListViewEditControlDockStyle.Fixed)
                 {
-                    int nLeft2 = subItem.Bounds.Left + 2;
+                    int iLeft = subItem.Bounds.Left + 2;
 
                     // Fixed keeps the control's own size and only moves it to the cell's top-left
                     // corner.
-                    Control.SetBounds(nLeft2, subItem.Bounds.Top, Control.Width, Control.Height);
+                    Control.SetBounds(iLeft, subItem.Bounds.Top, Control.Width, Control.Height);
                 }
             }
             catch (Exception)
