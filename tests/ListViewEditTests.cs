@@ -175,6 +175,8 @@ namespace CustomControls.Tests
             iItem.SubItem(1, "3");
             Assert.Equal("3", iItem.SubItems[1].Text);
             Assert.Equal("3", iItem.Control.Text);
+            iItem.SubItem(0, "Offset");
+            Assert.Equal("3", iItem.Control.Text);
         }
 
         [Fact]

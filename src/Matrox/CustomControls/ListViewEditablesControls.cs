@@ -275,13 +275,13 @@ namespace Matrox.CustomControls
         }
 
         /// <summary>
-        /// Updates both the cell and the text box so they stay the same; the text box always gets
-        /// the text, whatever iSubItem is.
+        /// Updates the cell, and the text box too when the cell is the value cell, so they stay the
+        /// same.
         /// </summary>
         public void SubItem(int iSubItem, string iText)
         {
             SubItems[iSubItem].Text = iText;
-            _TextBox.Text = iText;
+            if (iSubItem == 1) { _TextBox.Text = iText; }
         }
     }
 
