@@ -180,7 +180,7 @@ namespace CustomControls.Tests
         }
 
         [Fact]
-        public void PickingAComboBoxEntryWritesItAtOnce()
+        public void PickingAComboBoxEntryWritesItAtOnceAndEscapeDropsIt()
         {
             ListViewComboBoxItem iItem = new ListViewComboBoxItem(new[] { "Mode", "Auto" });
             iItem.AddItem("Auto");
@@ -191,6 +191,14 @@ namespace CustomControls.Tests
                 Assert.Equal("Manual", iItem.SubItems[1].Text);
                 Assert.Equal("Manual", iItem.SelectedItem);
                 Assert.Equal(1, iItem.SelectedIndex);
+
+                iHost.DoubleClick(iItem.SubItems[1].Bounds);
+                ((ComboBox)iItem.Control).SelectedIndex = 0;
+                Assert.Equal("Auto", iItem.SubItems[1].Text);
+                Host.Key(iItem.Control, Keys.Escape);
+                iHost.Leave();
+                Assert.Equal("Manual", iItem.SubItems[1].Text);
+                Assert.Equal("Manual", iItem.Control.Text);
             }
         }
 
@@ -208,6 +216,13 @@ namespace CustomControls.Tests
                 iItem.Click += (s, e) => iSender = s;
                 ((Button)iItem.Control).PerformClick();
                 Assert.Same(iItem, iSender);
+
+                // Leaving the button keeps the cell's value and the button's face.
+                iItem.Control.Focus();
+                Host.Pump();
+                iHost.Leave();
+                Assert.Equal("", iItem.SubItems[1].Text);
+                Assert.Equal("Go", iItem.Control.Text);
             }
         }
 

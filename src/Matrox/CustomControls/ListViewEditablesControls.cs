@@ -31,6 +31,8 @@ namespace Matrox.CustomControls
 
         private bool _CancelEdit;
 
+        private string _OldValue;
+
         private Size _DefaultSize = new Size(0, 0);
 
         public ListViewEditableItem(String[] Items) : base(Items)
@@ -56,24 +58,40 @@ namespace Matrox.CustomControls
             Control.Visible = false;
             Control.Tag = this;
             Control.KeyPress += new KeyPressEventHandler(EditControl_KeyPress);
+            Control.Enter += new EventHandler(EditControl_Enter);
             Control.Leave += new EventHandler(EditControl_Leave);
+        }
+
+        /// <summary>
+        /// The value that the control holds, which the leave commits to the cell and rolls back.
+        /// </summary>
+        protected virtual string ControlValue
+        {
+            get { return Control.Text; }
+            set { Control.Text = value; }
+        }
+
+        /// <summary>
+        /// Entering the control keeps the cell's text, which Escape and CancelEdit go back to, as a
+        /// combo box pick writes the cell before the leave.
+        /// </summary>
+        private void EditControl_Enter(object sender, EventArgs e)
+        {
+            _OldValue = SubItems[1].Text;
         }
 
         /// <summary>
         /// Leaving the control commits the edit. The cell is updated before the event is raised, so
         /// handlers see the new text and can set CancelEdit to roll both the cell and the control
-        /// back to the old value.
+        /// back to the value the cell had when the control was entered.
         /// </summary>
         private void EditControl_Leave(object sender, EventArgs e)
         {
-            Control iEditControl = sender as Control;
-
             if (!_CancelEdit)
             {
-                string oldValue = SubItems[1].Text;
-                SubItems[1].Text = iEditControl.Text;
+                SubItems[1].Text = ControlValue;
 
-                ListViewEditEvent iEvent = new ListViewEditEvent() { Text = iEditControl.Text, Item = this, SubItem = SubItems[1] };
+                ListViewEditEvent iEvent = new ListViewEditEvent() { Text = ControlValue, Item = this, SubItem = SubItems[1] };
                 if (LeaveEditMode != null)
                 {
                     LeaveEditMode.Invoke(this, iEvent);
@@ -81,15 +99,16 @@ namespace Matrox.CustomControls
 
                 if (iEvent.CancelEdit)
                 {
-                    SubItems[1].Text = oldValue;
-                    iEditControl.Text = oldValue;
+                    SubItems[1].Text = _OldValue;
+                    ControlValue = _OldValue;
                 }
             }
             else
             {
-                // Escape was pressed, so the control is reset to the cell's text and the edit is
-                // dropped.
-                iEditControl.Text = SubItems[1].Text;
+                // Escape was pressed, so the cell and the control go back to the cell's text from
+                // when the control was entered, and the edit is dropped.
+                SubItems[1].Text = _OldValue;
+                ControlValue = _OldValue;
             }
 
             Hide();
@@ -310,6 +329,15 @@ namespace Matrox.CustomControls
 
             _Button.Click += new EventHandler(_Button_Click);
             _Button.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        }
+
+        /// <summary>
+        /// The button's text is its face and not a value, so the leave keeps the cell's own text.
+        /// </summary>
+        protected override string ControlValue
+        {
+            get { return SubItems[1].Text; }
+            set { }
         }
 
         void _Button_Click(object sender, EventArgs e)
